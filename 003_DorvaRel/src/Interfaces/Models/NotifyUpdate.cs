@@ -1,0 +1,6 @@
+namespace DorvaRel.Interfaces.Models
+{
+    using DorvaRel.Models;
+
+    public delegate void NotifyUpdate(bool showNotification, bool isFirstRun, MainTabs notifyTo);
+}

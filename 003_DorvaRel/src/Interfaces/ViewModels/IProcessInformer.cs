@@ -1,0 +1,4 @@
+namespace DorvaRel.Interfaces.ViewModels
+{
+    public delegate void ProcessInformer();
+}

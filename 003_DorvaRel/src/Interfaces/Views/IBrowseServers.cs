@@ -1,0 +1,11 @@
+namespace DorvaRel.Interfaces.Views
+{
+    public interface IBrowseServers
+    {
+        string ShowBrowseServers();
+
+        void HideDailog();
+
+        void ProcessCompleted();
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorvaRel.Interfaces.Views
+{
+    public interface IResourcesView : INotifyReloadPage
+    {
+        bool MakeVisible { get; set; }
+    }
+}

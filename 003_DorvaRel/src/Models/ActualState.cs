@@ -1,0 +1,13 @@
+namespace DorvaRel.Models
+{
+    public enum ActualState
+    {
+        OFF = 0,
+
+        READ_ONLY = 1,
+
+        READ_WRITE = 2,
+
+        ERROR = 3
+    }
+}

@@ -42,6 +42,7 @@ namespace DorvaRel
             levelUpWebBrowser.Navigating -= WebBrowser_Navigating;
             levelUpWebBrowser.LoadCompleted -= WebBrowser_LoadCompleted;
             levelUpWebBrowser.Navigated -= WebBrowser_Navigated;
+            _webBrowserExtension.Dispose();
         }
 
         private void WebBrowser_Navigated(object sender, NavigationEventArgs e)

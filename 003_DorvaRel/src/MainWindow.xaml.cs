@@ -35,6 +35,10 @@ namespace DorvaRel
                 this.DragMove();
             };
             this.MaxHeight = SystemParameters.MaximizedPrimaryScreenHeight;
+            this.SourceInitialized += (sender, args) =>
+            {
+                HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
+            };
             InitSpecificData();
         }
 

@@ -42,6 +42,7 @@ namespace DorvaRel
             moreFreeToolsWebBrowser.Navigating -= WebBrowser_Navigating;
             moreFreeToolsWebBrowser.LoadCompleted -= WebBrowser_LoadCompleted;
             moreFreeToolsWebBrowser.Navigated -= WebBrowser_Navigated;
+            _webBrowserExtension.Dispose();
         }
 
         private void WebBrowser_Navigated(object sender, NavigationEventArgs e)

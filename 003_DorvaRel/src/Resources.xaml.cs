@@ -42,6 +42,7 @@ namespace DorvaRel
             resourcesWebBrowser.Navigating -= WebBrowser_Navigating;
             resourcesWebBrowser.LoadCompleted -= WebBrowser_LoadCompleted;
             resourcesWebBrowser.Navigated -= WebBrowser_Navigated;
+            _webBrowserExtension.Dispose();
         }
 
         private void WebBrowser_Navigated(object sender, NavigationEventArgs e)

@@ -8,6 +8,8 @@ namespace DorvaRel.Models
 
         READ_WRITE = 2,
 
-        ERROR = 3
+        ERROR = 3,
+
+        STARTING = 4
     }
 }

@@ -22,16 +22,24 @@ namespace DorvaRel.Models
         private string ConnectionString()
         {
             HostInformation host = MelretroAppContainer.ResolveInstance(typeof(HostInformation)) as HostInformation;
+            return ConnectionString(host.LastConnectedServer);
+        }
+
+        /// <summary>
+        /// Connection string of one server, with Windows or SQL Server authentication
+        /// </summary>
+        internal static string ConnectionString(ConnectionInfo server)
+        {
             SqlConnectionStringBuilder connStrBuilder = new SqlConnectionStringBuilder();
-            connStrBuilder.DataSource = host.LastConnectedServer.ServerName;
+            connStrBuilder.DataSource = server.ServerName;
             connStrBuilder.ApplicationName = "DorvaRel";
-            if (!string.IsNullOrEmpty(host.LastConnectedServer.UserName))
+            if (!string.IsNullOrEmpty(server.UserName))
             {
-                connStrBuilder.UserID = host.LastConnectedServer.UserName;
-                connStrBuilder.Password = host.LastConnectedServer.Password.ConvertToUnsecureString();
+                connStrBuilder.UserID = server.UserName;
+                connStrBuilder.Password = server.Password.ConvertToUnsecureString();
             }
             connStrBuilder.IntegratedSecurity = false;
-            if (host.LastConnectedServer.AuthType == AuthenticationType.Windows)
+            if (server.AuthType == AuthenticationType.Windows)
             {
                 connStrBuilder.IntegratedSecurity = true;
             }

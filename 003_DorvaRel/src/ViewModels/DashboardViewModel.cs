@@ -1330,7 +1330,7 @@ namespace DorvaRel.ViewModels
                         selecteddb = string.Empty;
                     }
                     else
-                         SelectedQuery = QueryProperties.Where(x => x.ActualState != ActualState.STARTING && x.DesiredState != DesiredState.Off).FirstOrDefault();
+                         SelectedQuery = QueryProperties.Where(x => x.ActualState != ActualState.STARTING && x.DesiredState != DesiredState.OFF).FirstOrDefault();
                 }
                 else
                 SelectedQuery = QueryProperties.Where(x => x.DatabaseName == QueryTobeUpdated.DatabaseName).FirstOrDefault();
@@ -1417,7 +1417,7 @@ namespace DorvaRel.ViewModels
                         selecteddb = string.Empty;
                     }
                     else
-                        SelectedQuery = QueryProperties.Where(x => x.ActualState != ActualState.STARTING && x.DesiredState != DesiredState.Off).FirstOrDefault();
+                        SelectedQuery = QueryProperties.Where(x => x.ActualState != ActualState.STARTING && x.DesiredState != DesiredState.OFF).FirstOrDefault();
                 }
                 else
                     SelectedQuery = QueryProperties.Where(x => x.DatabaseName == QueryTobeUpdated.DatabaseName).FirstOrDefault();

@@ -23,6 +23,7 @@ namespace DorvaRel.ViewModels
 
             _notificationRoutine = MelretroAppContainer.ResolveInstance(typeof(INotificationRoutine)) as INotificationRoutine;
             _levelUpView = MelretroAppContainer.ResolveInstance(typeof(ILevelUpView)) as ILevelUpView;
+            BeginNotificationUpdateProcess();
         }
 
         private void BeginNotificationUpdateProcess()

@@ -23,6 +23,7 @@ namespace DorvaRel.ViewModels
 
             _notificationRoutine = MelretroAppContainer.ResolveInstance(typeof(INotificationRoutine)) as INotificationRoutine;
             _moreFreeToolsView = MelretroAppContainer.ResolveInstance(typeof(IMoreFreeToolsView)) as IMoreFreeToolsView;
+            BeginNotificationUpdateProcess();
         }
 
         private void BeginNotificationUpdateProcess()

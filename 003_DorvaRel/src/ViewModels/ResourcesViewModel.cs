@@ -24,6 +24,7 @@ namespace DorvaRel.ViewModels
 
             _notificationRountine = MelretroAppContainer.ResolveInstance(typeof(INotificationRoutine)) as INotificationRoutine;
             _resourcesView = MelretroAppContainer.ResolveInstance(typeof(IResourcesView)) as IResourcesView;
+            BeginNotificationUpdateProcess();
         }
 
         private void BeginNotificationUpdateProcess()

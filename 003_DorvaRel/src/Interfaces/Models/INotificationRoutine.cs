@@ -4,7 +4,6 @@
  */
 namespace DorvaRel.Interfaces.Models
 {
-    public delegate void NotifyUpdate();
     public interface INotificationRoutine
     {
 

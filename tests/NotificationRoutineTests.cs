@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using DorvaRel.Helper;
+using DorvaRel.Models;
+using DorvaRel.Services;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class NotificationRoutineTests
+    {
+        /// <summary>
+        /// Serves Body on a loopback port to every request
+        /// </summary>
+        private sealed class PageServer : IDisposable
+        {
+            private readonly HttpListener _listener = new HttpListener();
+            public string Body = "first version";
+            public string Url { get; }
+
+            public PageServer()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = $"http://127.0.0.1:{port}/page/";
+                _listener.Prefixes.Add(Url);
+                _listener.Start();
+                Task.Run(() =>
+                {
+                    while (_listener.IsListening)
+                    {
+                        try
+                        {
+                            HttpListenerContext context = _listener.GetContext();
+                            byte[] bytes = Encoding.UTF8.GetBytes(Body);
+                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                            context.Response.Close();
+                        }
+                        catch (HttpListenerException)
+                        {
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
+                    }
+                });
+            }
+
+            public void Dispose()
+            {
+                _listener.Close();
+            }
+        }
+
+        private static List<Tuple<bool, bool, MainTabs>> Check(DynamicServerPageKeysEnum key)
+        {
+            var events = new List<Tuple<bool, bool, MainTabs>>();
+            TestEnvironment.ReloadAppSettings();
+            var routine = new NotificationRoutine();
+            routine.OnUpdateReceived += (show, firstRun, tab) => events.Add(Tuple.Create(show, firstRun, tab));
+            routine.CheckServerDataStatus(key);
+            return events;
+        }
+
+        [Fact]
+        public void NotifiesNewContentUntilTheTabIsClicked()
+        {
+            HostInformation host = TestEnvironment.Reset();
+            using (var server = new PageServer())
+            {
+                Utility.WriteToConfig("ResourcesPage", server.Url);
+                Utility.WriteToConfig("ResourcesPageVersion", string.Empty);
+
+                Assert.Equal(new[] { Tuple.Create(true, true, MainTabs.Resources) }, Check(DynamicServerPageKeysEnum.ResourcesPage));
+
+                Assert.Equal(new[] { Tuple.Create(true, false, MainTabs.Resources) }, Check(DynamicServerPageKeysEnum.ResourcesPage));
+
+                host.IsResourceesClicked = true;
+                Assert.Equal(new[] { Tuple.Create(false, false, MainTabs.Resources) }, Check(DynamicServerPageKeysEnum.ResourcesPage));
+
+                server.Body = "second version";
+                Assert.Equal(new[] { Tuple.Create(true, false, MainTabs.Resources) }, Check(DynamicServerPageKeysEnum.ResourcesPage));
+                Assert.False(host.IsResourceesClicked);
+            }
+        }
+
+        [Fact]
+        public void UnreachablePageRaisesNothing()
+        {
+            TestEnvironment.Reset();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Utility.WriteToConfig("MoreFreeToolsPage", $"http://127.0.0.1:{port}/");
+
+            Assert.Empty(Check(DynamicServerPageKeysEnum.MoreFreeToolsPage));
+        }
+    }
+}

@@ -1571,6 +1571,7 @@ namespace DorvaRel.ViewModels
                             }
                             else
                             {
+                                _hostInformation.ConnectionParameters = new ConnectionInfo();
                                 _hostInformation.ConnectionParameters.AuthType = temp.AuthType;
                                 _hostInformation.ConnectionParameters.EncryptedString = temp.EncryptedString;
                                 _hostInformation.ConnectionParameters.IsAutoConnected = temp.IsAutoConnected;

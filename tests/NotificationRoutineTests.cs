@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using DorvaRel.Helper;
 using DorvaRel.Models;
 using DorvaRel.Services;
@@ -32,25 +30,28 @@ namespace BackEnd.Tests
                 Url = $"http://127.0.0.1:{port}/page/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
-                Task.Run(() =>
+                _listener.BeginGetContext(Serve, null);
+            }
+
+            /// <summary>
+            /// Answers one request and waits for the next, without holding a thread
+            /// </summary>
+            private void Serve(IAsyncResult request)
+            {
+                HttpListenerContext context;
+                try
                 {
-                    while (_listener.IsListening)
-                    {
-                        try
-                        {
-                            HttpListenerContext context = _listener.GetContext();
-                            byte[] bytes = Encoding.UTF8.GetBytes(Body);
-                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                            context.Response.Close();
-                        }
-                        catch (HttpListenerException)
-                        {
-                        }
-                        catch (ObjectDisposedException)
-                        {
-                        }
-                    }
-                });
+                    context = _listener.EndGetContext(request);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                _listener.BeginGetContext(Serve, null);
+                byte[] bytes = Encoding.UTF8.GetBytes(Body);
+                context.Response.KeepAlive = false;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
             }
 
             public void Dispose()

@@ -36,7 +36,7 @@ namespace TracerX
         {
             string text = message.Length > 1 && message[0] is string format && format.Contains("{0}")
                 ? string.Format(format, message.Skip(1).ToArray())
-                : string.Join(" ", message.Select(part => part is object[] parts ? string.Join(" ", parts) : Convert.ToString(part)));
+                : string.Join(" ", message);
             lock (_sync)
             {
                 File.AppendAllText(_logFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {text}{Environment.NewLine}");

@@ -10,11 +10,7 @@ namespace Microsoft.Deployment.WindowsInstaller
 {
     public enum ActionResult
     {
-        Success = 0,
-        UserExit = 1,
-        Failure = 2,
-        Suspend = 3,
-        NotExecuted = 4
+        Success = 0
     }
 
     [AttributeUsage(AttributeTargets.Method)]

@@ -23,11 +23,7 @@ namespace BackEnd.Tests
 
             public PageServer()
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = $"http://127.0.0.1:{port}/page/";
+                Url = $"http://127.0.0.1:{FreeLoopbackPort()}/page/";
                 _listener.Prefixes.Add(Url);
                 _listener.Start();
                 _listener.BeginGetContext(Serve, null);
@@ -58,6 +54,18 @@ namespace BackEnd.Tests
             {
                 _listener.Close();
             }
+        }
+
+        /// <summary>
+        /// A loopback port on which nothing listens now
+        /// </summary>
+        private static int FreeLoopbackPort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private static List<Tuple<bool, bool, MainTabs>> Check(DynamicServerPageKeysEnum key)
@@ -96,11 +104,7 @@ namespace BackEnd.Tests
         public void UnreachablePageRaisesNothing()
         {
             TestEnvironment.Reset();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Utility.WriteToConfig("MoreFreeToolsPage", $"http://127.0.0.1:{port}/");
+            Utility.WriteToConfig("MoreFreeToolsPage", $"http://127.0.0.1:{FreeLoopbackPort()}/");
 
             Assert.Empty(Check(DynamicServerPageKeysEnum.MoreFreeToolsPage));
         }

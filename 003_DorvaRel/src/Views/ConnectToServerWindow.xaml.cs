@@ -40,7 +40,7 @@ namespace DorvaRel.Views
         }
 
         /// <summary>
-        /// Shows the dialog in a thread safe fashion, with every server connected before to choose from
+        /// Shows the dialog in a thread safe fashion, filled with the server it is opened for and every server connected before to choose from
         /// </summary>
         public void ShowWindow()
         {
@@ -51,6 +51,13 @@ namespace DorvaRel.Views
                 {
                     _connectToServerViewModel.HostNames.Add(server);
                 }
+                ConnectionInfo parameters = host.ConnectionParameters;
+                _connectToServerViewModel.EnteredHostName = _connectToServerViewModel.HostNameSelected = parameters.ServerName;
+                _connectToServerViewModel.AuthenticationTypeSelected = _connectToServerViewModel.AuthenticationTypes[(int)parameters.AuthType];
+                _connectToServerViewModel.UserName = parameters.UserName;
+                _connectToServerViewModel.IsRemember = parameters.RememberMe;
+                _connectToServerViewModel.IsAutoConnect = parameters.IsAutoConnected;
+                passwordBox.Password = parameters.Password.ConvertToUnsecureString();
                 _isLaunched = true;
                 this.ShowDialog();
             });

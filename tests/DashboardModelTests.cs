@@ -161,14 +161,16 @@ namespace BackEnd.Tests
         {
             Assert.ThrowsAny<Exception>(() => _model.ClearContents("Missing"));
             Assert.ThrowsAny<Exception>(() => _model.FlushToDisk("Missing"));
+            Assert.ThrowsAny<Exception>(() => _model.FetchDatabaseQueryProperties("Missing"));
+            Assert.ThrowsAny<Exception>(() => _model.FetchQueryPlanCount("Missing"));
         }
 
         [Fact]
-        public void RefusedLoginLeavesTheGridEmpty()
+        public void RefusedLoginThrowsInsteadOfAnEmptyGrid()
         {
             MelretroAppContainer.ResolveInstance<HostInformation>().LastConnectedServer.Password = "wrong".ConvertToSecureString();
 
-            Assert.Empty(_model.FetchQueryProperties());
+            Assert.ThrowsAny<Exception>(() => _model.FetchQueryProperties());
         }
     }
 }

@@ -67,6 +67,7 @@ namespace DorvaRel
             catch (Exception ex)
             {
                 _log.Error(ex.Message);
+                Shutdown();
             }
         }
 

@@ -165,8 +165,10 @@ public partial class Dashboard : UserControl, IDashboardView
                 Mainstk.Triggers.Remove(Mainstk.Resources["MouseEnter"] as EventTrigger); Mainstk.Triggers.Remove(Mainstk.Resources["MouseLeave"] as EventTrigger);
             }
         }
-        catch
-        { }
+        catch (Exception ex)
+        {
+            _log.Error(ex.Message);
+        }
         _log.Info("Exit From Pin/Unpin Click");
     }
 
@@ -266,9 +268,9 @@ public partial class Dashboard : UserControl, IDashboardView
                 item.ContextMenu.Opacity = 0.0;
             }
         }
-        catch
+        catch (Exception ex)
         {
-
+            _log.Error(ex.Message);
         }
         _log.Info("Exit From ContextMenu Click");
     }

@@ -32,13 +32,13 @@ namespace DorvaRel.Converter
         }
 
         /// <summary>
-        /// Also casts value to int and returns the label at that index.
+        /// value is one of the labels; returns its index, or -1 for any other value.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var optionsInString = new List<string>() { "1 Minute", "5 Minutes", "10 Minutes", "15 Minutes", "30 Minutes", "1 Hour", "1 Day" };
 
-            return optionsInString.ElementAt((int)value);
+            return optionsInString.IndexOf(value as string);
         }
     }
 

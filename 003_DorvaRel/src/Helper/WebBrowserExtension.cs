@@ -254,13 +254,14 @@ namespace DorvaRel.Helper
         #region IDisposable Support
 
         /// <summary>
-        /// Kills each process started for an external link and releases its handle.
+        /// Kills each process started for an external link that is still running and releases its handle.
         /// </summary>
         public void Dispose()
         {
             foreach (var process in _processes)
             {
-                process.Kill();
+                if (!process.HasExited)
+                    process.Kill();
                 process.Dispose();
             }
         }

@@ -172,6 +172,7 @@ namespace DorvaRel.Models
                     connection.Dispose();
                     if (!ex.Message.ToLower().Contains("aborted"))
                         _log.Error("Exception in Fetch Query Properties for grid " + ex.Message);
+                    throw;
                 }
                 connection.Close();
                 connection.Dispose();
@@ -273,6 +274,7 @@ namespace DorvaRel.Models
                     connection.Close();
                     connection.Dispose();
                     _log.Error("Exception in Fetch Query Properties for specific database " + ex.Message);
+                    throw;
                 }
 
                 connection.Close();
@@ -639,6 +641,7 @@ namespace DorvaRel.Models
             catch (Exception ex)
             {
                 _log.Error("Error occured while fetching Query and plan count for 24hrs adhoc queries "+ex.Message);
+                throw;
             }
             return queryCounter;
         }

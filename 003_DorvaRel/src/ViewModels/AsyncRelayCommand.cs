@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using DorvaRel.Helper;
+using TracerX;
 
 namespace DorvaRel.ViewModels
 {
@@ -37,7 +38,6 @@ namespace DorvaRel.ViewModels
         {
             _worker.DoWork += (s, e) =>
             {                
-                CommandManager.InvalidateRequerySuggested();
                 // Run the action in the background
                 action(e.Argument);
             };
@@ -49,6 +49,8 @@ namespace DorvaRel.ViewModels
 
                 // If error, fire error event
                 if (error != null && e.Error != null) error(e.Error);
+                // Without an error delegate the error is at least logged
+                else if (e.Error != null) MelretroAppContainer.ResolveInstance<Logger>().Error(e.Error.Message);
                 
                 CommandManager.InvalidateRequerySuggested();
 
@@ -99,6 +101,7 @@ namespace DorvaRel.ViewModels
         public void Execute(object parameter)
         {
             _worker.RunWorkerAsync(parameter);
+            CommandManager.InvalidateRequerySuggested();
         }
 
     }

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Security;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -104,6 +105,10 @@ namespace DorvaRel.ViewModels
          string selecteddb = string.Empty;
         #region "public access members"
         Dictionary<string, object> Commands = new Dictionary<string, object>();
+        /// <summary>
+        /// Copy of Commands taken when Apply Changes starts; the apply reads it while CanApplyChanges refills Commands
+        /// </summary>
+        Dictionary<string, object> _commandsToApply;
         public bool IsDashboardEnabled {get
             {
                 return _isDashboardEnabled;
@@ -479,7 +484,7 @@ namespace DorvaRel.ViewModels
                     var index = QueryProperties.IndexOf(SelectedQuery);
                     QueryProperties.Remove(SelectedQuery);
                     QueryProperties.Insert(index, UpdatedRecord);
-                    SelectedQuery = UpdatedRecord;
+                    SelectedQuery = _selectedQueryUpdated ?? UpdatedRecord;
                 }, null);
 
             }
@@ -561,6 +566,7 @@ namespace DorvaRel.ViewModels
 
         private void ApplyChanges(object obj)
         {
+            _commandsToApply = new Dictionary<string, object>(Commands);
 
             ApplyChangeStatus = "";
             ExecuteCommandStatus = "";
@@ -618,7 +624,7 @@ namespace DorvaRel.ViewModels
             _dashboardModel.SelectedDB = SelectedQuery.DatabaseName;
             if (IsSpecialCondition)
                 _dashboardModel.RestartQueryStore(SelectedQuery.DatabaseName);
-            _dashboardModel.UpdateQueryProperties(obj as QueryProperties, Commands);
+            _dashboardModel.UpdateQueryProperties(obj as QueryProperties, _commandsToApply);
         }
         #endregion
         /*Refresh Command*/
@@ -1194,8 +1200,8 @@ namespace DorvaRel.ViewModels
                     {
                         treeviewList.Add(new TreeviewItemSource { Name = "Server", ParentId = null, Id = 1 });
                     }
-                    treeviewList.Add(new TreeviewItemSource { Name = connectionStatus.ConnectionParameters.ServerName, ParentId = 1, Id = treeviewList.Count() + 1, IsSelected = true });
-                    treeviewList.Add(new TreeviewItemSource { Name = "SQLQSOptimizer", ParentId = treeviewList.Count(), Id = treeviewList.Count() + 1 });
+                    treeviewList.Add(new TreeviewItemSource { Name = connectionStatus.ConnectionParameters.ServerName, ParentId = 1, Id = treeviewList.Max(x => x.Id) + 1, IsSelected = true });
+                    treeviewList.Add(new TreeviewItemSource { Name = "SQLQSOptimizer", ParentId = treeviewList.Last().Id, Id = treeviewList.Max(x => x.Id) + 1 });
                     treeviewList.ForEach(v => v.Children = treeviewList.Where(vv => vv.ParentId.Equals(v.Id)).ToList());
                     Servers = treeviewList.Where(v => !v.ParentId.HasValue).ToList();
                     issourceupdated = true;
@@ -1209,7 +1215,7 @@ namespace DorvaRel.ViewModels
                     var treeviewlistid = treeviewList.Where(x => x.Name.ToUpper() == connectionStatus.ConnectionParameters.ServerName.ToUpper()).First().Id;
                     var TreeviewSelectedItem = Servers.Select(s => s.Children.Where(c => c.Id == treeviewlistid).FirstOrDefault()).FirstOrDefault();
                     if (TreeviewSelectedItem.Children == null || TreeviewSelectedItem.Children.Count() == 0)
-                        treeviewList.Add(new TreeviewItemSource { Name = "SQLQSOptimizer", ParentId = treeviewlistid, Id = treeviewList.Count() + 1 });
+                        treeviewList.Add(new TreeviewItemSource { Name = "SQLQSOptimizer", ParentId = treeviewlistid, Id = treeviewList.Max(x => x.Id) + 1 });
                     TreeviewSelectedItem.IsSelected = true;
                     treeviewList.ForEach(v => v.Children = treeviewList.Where(vv => vv.ParentId.Equals(v.Id)).ToList());
                     Servers = treeviewList.Where(v => !v.ParentId.HasValue).ToList();
@@ -1289,7 +1295,7 @@ namespace DorvaRel.ViewModels
 
         private void OnAnyError(Exception obj)
         {
-            if (!obj.Message.Contains("thread") && !obj.Message.Contains("enumeration"))
+            if (obj.Message.Contains("thread") || obj.Message.Contains("enumeration"))
             {
             }
             else
@@ -1388,9 +1394,14 @@ namespace DorvaRel.ViewModels
             else
             {
                 QueryTobeUpdated = null;
-                 _task = new Thread(() => FetchData(null));
+                Exception fetchError = null;
+                 _task = new Thread(() => { try { FetchData(null); } catch (Exception ex) { fetchError = ex; } });
             _task.Start();
                 CurrentThreadList.Add(_task);
+                // The completion handler runs after the fetch and gets its error; a fetch aborted for another server ends quietly
+                _task.Join();
+                if (fetchError != null && !(fetchError is ThreadAbortException))
+                    ExceptionDispatchInfo.Capture(fetchError).Throw();
  
             }
            

@@ -26,7 +26,7 @@ namespace DorvaRel.Views
             DataContext = _iBrowseServersViewModel;
             Hide();
             Mouse.OverrideCursor = Cursors.Wait;
-            _task = new Thread(() => _iBrowseServersViewModel.PopulateHostNames());
+            _task = new Thread(() => _iBrowseServersViewModel.PopulateHostNames()) { IsBackground = true };
 
         }
 

@@ -64,7 +64,6 @@ namespace DorvaRel.Models
         {
             _log.Info("Entering Fetch Query Properties for grid");
             List<QueryProperties> lstQueryProperties = new List<QueryProperties>();
-            List<QueryProperties> lstDatabase = new List<QueryProperties>();
             string qsTempleateQuery = Utility.ReadResourceFile("QueryStore.sql");
             StringBuilder qsQuery = new StringBuilder();
             using (SqlConnection connection = new SqlConnection(ConnectionString()))
@@ -112,16 +111,16 @@ namespace DorvaRel.Models
                                     {
                                         QueryProperties qp = new QueryProperties();
                                         qp.DatabaseName = dr1["DbName"].ToString();
-                                        DesiredState value;
-                                        Enum.TryParse(dr1["desired_state"].ToString(), true, out value);
-                                        qp.DesiredState = value;
+                                        DesiredState desiredState;
+                                        Enum.TryParse(dr1["desired_state"].ToString(), true, out desiredState);
+                                        qp.DesiredState = desiredState;
 
-                                        ActualState value1;
+                                        ActualState actualState;
                                         if (IsErrorState && qp.DatabaseName == SelectedDB)
-                                            Enum.TryParse("3", true, out value1);
+                                            actualState = ActualState.ERROR;
                                         else
-                                            Enum.TryParse(dr1["actual_state"].ToString(), true, out value1);
-                                        qp.ActualState = value1;
+                                            Enum.TryParse(dr1["actual_state"].ToString(), true, out actualState);
+                                        qp.ActualState = actualState;
                                         qp.CurrentSizeOnDiskMB = dr1["current_storage_size_mb"].ToString();
                                         qp.DataFlushIntervalMin = (Convert.ToDecimal(dr1["flush_interval_seconds"]) / 60).ToString().ToInt();
                                         qp.MaxPlansPerQuery = dr1["max_plans_per_query"].ToString().ToInt();
@@ -193,7 +192,6 @@ namespace DorvaRel.Models
         {
             _log.Info("Entering Fetch Query Properties for specific Database");
             List<QueryProperties> lstQueryProperties = new List<QueryProperties>();
-            List<QueryProperties> lstDatabase = new List<QueryProperties>();
             string qsTempleateQuery = Utility.ReadResourceFile("QueryStore.sql");
             StringBuilder qsQuery = new StringBuilder();
             using (SqlConnection connection = new SqlConnection(ConnectionString()))
@@ -218,16 +216,16 @@ namespace DorvaRel.Models
                         {
                             QueryProperties qp = new QueryProperties();
                             qp.DatabaseName = dr["DbName"].ToString();
-                            DesiredState value;
-                            Enum.TryParse(dr["desired_state"].ToString(), true, out value);
-                            qp.DesiredState = value;
+                            DesiredState desiredState;
+                            Enum.TryParse(dr["desired_state"].ToString(), true, out desiredState);
+                            qp.DesiredState = desiredState;
 
-                            ActualState value1;
+                            ActualState actualState;
                             if (IsErrorState && qp.DatabaseName == SelectedDB)
-                                Enum.TryParse("3", true, out value1);
+                                actualState = ActualState.ERROR;
                             else
-                                Enum.TryParse(dr["actual_state"].ToString(), true, out value1);
-                            qp.ActualState = value1;
+                                Enum.TryParse(dr["actual_state"].ToString(), true, out actualState);
+                            qp.ActualState = actualState;
                             qp.CurrentSizeOnDiskMB = dr["current_storage_size_mb"].ToString();
                             qp.DataFlushIntervalMin = (Convert.ToDecimal(dr["flush_interval_seconds"]) / 60).ToString().ToInt();
                             qp.MaxPlansPerQuery = dr["max_plans_per_query"].ToString().ToInt();
@@ -280,10 +278,7 @@ namespace DorvaRel.Models
                 connection.Close();
                 connection.Dispose();
             }
-            if (lstQueryProperties != null && lstQueryProperties.Count > 0)
-                return lstQueryProperties.FirstOrDefault();
-            else
-                return lstQueryProperties.FirstOrDefault();
+            return lstQueryProperties.FirstOrDefault();
         }
 
         /// <summary>
@@ -307,7 +302,6 @@ namespace DorvaRel.Models
                     IntervalLengthValue = Convert.ToDecimal(QueryProperties.StatisticsAggregationInterval.Replace("Minutes", "").Replace("Minute", ""));
                 }
 
-                List<string> lstQueries = new List<string>();
                 string databaseName = EscapeIdentifier(QueryProperties.DatabaseName);
                 if (QueryProperties.DesiredState == DesiredState.OFF)
                     qsQuery.Append(string.Format("ALTER DATABASE [{0}] SET QUERY_STORE = {1};", databaseName, QueryProperties.DesiredState));
@@ -453,7 +447,7 @@ namespace DorvaRel.Models
                     connection.Open();
                     using (SqlCommand command = new SqlCommand(qsQuery.ToString(), connection))
                     {
-                        Int32 result = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
                     }
                 }
                 _log.Info("Recover from disk Corruption method exit");
@@ -484,7 +478,7 @@ namespace DorvaRel.Models
                     connection.Open();
                     using (SqlCommand command = new SqlCommand(qsQuery.ToString(), connection))
                     {
-                        Int32 result = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
                     }
                 }
                 _log.Info("Exit keep most relevant date method");
@@ -536,13 +530,13 @@ namespace DorvaRel.Models
             try
             {
                 qsQuery.Append(string.Format("Use {0}{1}{2};", "[", EscapeIdentifier(Database), "]"));
-                qsQuery.Append(string.Format("EXEC sp_query_store_flush_db"));
+                qsQuery.Append("EXEC sp_query_store_flush_db");
                 using (SqlConnection connection = new SqlConnection(ConnectionString()))
                 {
                     connection.Open();
                     using (SqlCommand command = new SqlCommand(qsQuery.ToString(), connection))
                     {
-                        Int32 result = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
                     }
                 }
                 _log.Info("Exit Flush to Disk Method");
@@ -593,8 +587,7 @@ namespace DorvaRel.Models
             using (SqlConnection connection = new SqlConnection(ConnectionString))
             {
                 connection.Open();
-                string str = "Select  SUBSTRING(CONVERT(VARCHAR(50), SERVERPROPERTY('productmajorversion')), 1, 2)";
-                command.CommandText = str;
+                command.CommandText = "Select  SUBSTRING(CONVERT(VARCHAR(50), SERVERPROPERTY('productmajorversion')), 1, 2)";
                 command.Connection = connection;
                 command.CommandTimeout = 0;
                 SqlDataAdapter adapter = new SqlDataAdapter(command);
@@ -634,8 +627,8 @@ namespace DorvaRel.Models
                     SqlDataAdapter adapter = new SqlDataAdapter(command);
                     DataSet ds = new DataSet();
                     adapter.Fill(ds, "Result");
-                    queryCounter.QueryCounter = Convert.ToInt32(ds.Tables[0].Rows.Count);
-                    queryCounter.PlanCounter = Convert.ToInt32(ds.Tables[1].Rows.Count);
+                    queryCounter.QueryCounter = ds.Tables[0].Rows.Count;
+                    queryCounter.PlanCounter = ds.Tables[1].Rows.Count;
                 }
             }
             catch (Exception ex)

@@ -16,8 +16,8 @@ namespace DorvaRel.Converter
         {
             var value1 = values[0].ToString();
             var value2 = values[1].ToString();
-            if (value1.ToString() == "{DependencyProperty.UnsetValue}"
-                || value2.ToString() == "{DependencyProperty.UnsetValue}"
+            if (value1 == "{DependencyProperty.UnsetValue}"
+                || value2 == "{DependencyProperty.UnsetValue}"
                 || value1 == value2)
                 return true;
 

@@ -213,7 +213,6 @@ namespace DorvaRel.Helper
         {
             try
             {
-                string[] manifestResourceNames = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
                 using (Stream stream = assembly.GetManifestResourceStream($"DorvaRel.SQLQueries.{resourcePath}"))
@@ -394,7 +393,7 @@ namespace DorvaRel.Helper
         {
             try
             {
-                long lIP = Parse(sIP);
+                Parse(sIP);
                 return true;
             }
             catch (FormatException)
@@ -499,7 +498,7 @@ namespace DorvaRel.Helper
             if (nOctet < 0 || nOctet > 3)
                 throw new ArgumentException("Octet out of range, only valid from 1-4");
 
-            int nOctetVal = (int)((lIP & ((int)0xff << (3 - nOctet) * 8)) >> (3 - nOctet) * 8);
+            int nOctetVal = (int)((lIP & (0xff << (3 - nOctet) * 8)) >> (3 - nOctet) * 8);
             return nOctetVal;
         }
 

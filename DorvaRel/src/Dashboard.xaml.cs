@@ -61,7 +61,7 @@ public partial class Dashboard : UserControl, IDashboardView
         set
         {
             _makeVisible = value;
-            this.Visibility = _makeVisible == true ? Visibility.Visible : Visibility.Collapsed;
+            this.Visibility = _makeVisible ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 
@@ -245,18 +245,17 @@ public partial class Dashboard : UserControl, IDashboardView
             }
             else if (dataobj.ParentId == null)
             {
-                TreeviewItemSource context = dataobj;
                 contextMenu.Items.Add(new MenuItem()
                 {
                     Header = "Add Server",
                     Command = (this.DataContext as DashboardViewModel).AddServerCommand,
-                    CommandParameter = context
+                    CommandParameter = dataobj
                 });
                 contextMenu.Items.Add(new MenuItem()
                 {
                     Header = "Clear Servers list",
                     Command = (this.DataContext as DashboardViewModel).RemoveServerCommand,
-                    IsEnabled = context.Children.Count() > 0 ? true : false,
+                    IsEnabled = dataobj.Children.Count() > 0,
 
                 });
                 item.ContextMenu = contextMenu;
@@ -353,7 +352,6 @@ public partial class Dashboard : UserControl, IDashboardView
 
     private void queystoredatagrid_LoadingRow(object sender, DataGridRowEventArgs e)
     {
-        IDashboardViewModel dbviewmodel = MelretroAppContainer.ResolveInstance<IDashboardViewModel>();
         rowcount++;
         if(!_isSorting && ((IDashboardViewModel)this.DataContext).IsDraged == false)
         ResizeDataGridColumn();
@@ -402,7 +400,7 @@ public partial class Dashboard : UserControl, IDashboardView
         }
     }
 
-    private void TextBox_TextChanged(object sender, TextCompositionEventArgs e)
+    private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
        
         if (!Regex.IsMatch(e.Text, @"^[0-9]*$"))

@@ -98,7 +98,6 @@ namespace DorvaRel.ViewModels
         {
             _messageBox = MelretroAppContainer.ResolveInstance<IMelretroMessageBox>();
             _dashboardModel = MelretroAppContainer.ResolveInstance<IDashboardModel>();
-           var cm= MelretroAppContainer.ResolveInstance< IConnectToServerModel>();
             InitComponent();
         }
         #endregion
@@ -424,10 +423,7 @@ namespace DorvaRel.ViewModels
         /*Returns Boolean value of Launch Condition  */
         private bool CanLaunchCondition(object obj)
         {
-          bool retvalue=false;
-            retvalue= (ServerConnectionStatus != _connecting) && (!_isConnectInProgress);
-
-            return retvalue;
+            return (ServerConnectionStatus != _connecting) && (!_isConnectInProgress);
         }
         #region"Apply Changes"
         /*Applychnages Command*/
@@ -534,10 +530,10 @@ namespace DorvaRel.ViewModels
             if(Commands.Count() > 0)
             {
                 ExecuteCommandStatus = "";
-                isedited =   QueryTobeUpdated !=null ?  ValidateData():false;
+                isedited = QueryTobeUpdated != null && ValidateData();
             }
 
-            return isedited &&Commands.Count() > 0 ? true  :false;
+            return isedited && Commands.Count() > 0;
         }
 
         private bool ValidateData()
@@ -661,7 +657,7 @@ namespace DorvaRel.ViewModels
 
         private bool CanExecuteCommandAction(object obj)
         {
-            return SelectedQueryOption == null || SelectedQueryOption.CommandActionName == "<select command>" ? false : true;
+            return SelectedQueryOption != null && SelectedQueryOption.CommandActionName != "<select command>";
         }
 
         private void ExecuteCommandAction(object obj)
@@ -674,7 +670,7 @@ namespace DorvaRel.ViewModels
                 if(queryplan.QueryCounter ==0)
                 {
                     confirmationMessage = "There are no queries (and no associated plans) that were executed once and that are more than 24 hours old.";
-                    var res1 = _messageBox.ShowWindow(confirmationMessage, MelretroMessageBoxIcon.Warning, MelretroMessageBoxButtonCaption.OK);
+                    _messageBox.ShowWindow(confirmationMessage, MelretroMessageBoxIcon.Warning, MelretroMessageBoxButtonCaption.OK);
                     return;
                 }
                 confirmationMessage=string.Format("Do you want to delete from the query store the {0} queries (and their {1} plans) that were executed once and that are more than 24 hours old?", queryplan.QueryCounter, queryplan.PlanCounter);
@@ -1469,24 +1465,18 @@ namespace DorvaRel.ViewModels
         }
         #endregion
 
-        #region"Old working from here"
+        #region"Connect to Server"
         /*Launch Condition*/
         bool LaunchCondition(object obj)
         {
-            bool retvalue = false;
-
-
-
             bool checkcondition;
             if (HostInfo.ConnectionParametersList != null)
             {
-                checkcondition = HostInfo.ConnectionParametersList.Count() < 10 ? true : false;
+                checkcondition = HostInfo.ConnectionParametersList.Count() < 10;
             }
             else
                 checkcondition = true;
-            retvalue = (ServerConnectionStatus != _connecting) && (!_isConnectInProgress) && checkcondition;
-
-            return retvalue;
+            return (ServerConnectionStatus != _connecting) && (!_isConnectInProgress) && checkcondition;
         }
 
         /*Launch Connect To Server UI*/
@@ -1626,7 +1616,7 @@ namespace DorvaRel.ViewModels
                     Interfaces.ViewModels.IConnectToServerViewModel connectViewModel = MelretroAppContainer.ResolveInstance(typeof(Interfaces.ViewModels.IConnectToServerViewModel)) as Interfaces.ViewModels.IConnectToServerViewModel;
                     HostInfo.ConnectionParameters = _hostInformation.ConnectionParameters;
                     connectViewModel.EnteredHostName = connectViewModel.HostNameSelected = HostInfo.ConnectionParameters.ServerName;
-                    connectViewModel.AuthenticationTypeSelected = ((int)HostInfo.ConnectionParameters.AuthType == 0) ? connectViewModel.AuthenticationTypes[0] : connectViewModel.AuthenticationTypes[1];
+                    connectViewModel.AuthenticationTypeSelected = (HostInfo.ConnectionParameters.AuthType == AuthenticationType.Windows) ? connectViewModel.AuthenticationTypes[0] : connectViewModel.AuthenticationTypes[1];
                     connectViewModel.UserName = HostInfo.ConnectionParameters.UserName;
                     connectViewModel.IsAutoConnect = _hostInformation.ConnectionParameters.IsAutoConnected;
 

@@ -3,7 +3,6 @@ using DorvaRel.Interfaces.Models;
 using DorvaRel.Interfaces.ViewModels;
 using DorvaRel.Interfaces.Views;
 using System.Windows;
-using Helpers = DorvaRel.Helper;
 using DorvaRel.Models;
 
 namespace DorvaRel.ViewModels
@@ -11,7 +10,7 @@ namespace DorvaRel.ViewModels
     public class ResourcesViewModel
     {
         private IDashboardViewModel _dashboardViewModel;
-        private INotificationRoutine _notificationRountine;
+        private INotificationRoutine _notificationRoutine;
         private IResourcesView _resourcesView;
 
         public ResourcesViewModel()
@@ -22,23 +21,23 @@ namespace DorvaRel.ViewModels
             {
             }
 
-            _notificationRountine = MelretroAppContainer.ResolveInstance(typeof(INotificationRoutine)) as INotificationRoutine;
+            _notificationRoutine = MelretroAppContainer.ResolveInstance(typeof(INotificationRoutine)) as INotificationRoutine;
             _resourcesView = MelretroAppContainer.ResolveInstance(typeof(IResourcesView)) as IResourcesView;
             BeginNotificationUpdateProcess();
         }
 
         private void BeginNotificationUpdateProcess()
         {
-            if (_notificationRountine != null)
+            if (_notificationRoutine != null)
             {
-                _notificationRountine.OnUpdateReceived += _notificationRoutine_OnUpdateReceived;
-                _notificationRountine.CheckServerDataStatus(DynamicServerPageKeysEnum.ResourcesPage);
+                _notificationRoutine.OnUpdateReceived += _notificationRoutine_OnUpdateReceived;
+                _notificationRoutine.CheckServerDataStatus(DynamicServerPageKeysEnum.ResourcesPage);
             }
         }
 
         private void _notificationRoutine_OnUpdateReceived(bool showNotification, bool isFirstRun, MainTabs notifyTo)
         {
-            _notificationRountine.OnUpdateReceived -= _notificationRoutine_OnUpdateReceived;
+            _notificationRoutine.OnUpdateReceived -= _notificationRoutine_OnUpdateReceived;
             if (isFirstRun == false & showNotification == true && notifyTo == MainTabs.Resources)
             {
                 _resourcesView.ReloadPage();
